@@ -10,7 +10,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Models
     /// <summary>
     /// Response shape shared by CheckOrder and CheckHistoryOrder.
     /// </summary>
-    public class SuccessfulResult
+    public partial class SuccessfulResult
     {
         public string message { get; set; }
         public CheckOrderData data { get; set; }
