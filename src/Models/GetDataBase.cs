@@ -14,7 +14,8 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Models
     /// </summary>
     public class GetDataBase
     {
-        private const string BaseApiPath = "https://v4.store.example/api/Client/";
+        // The setting STORE_API points the client at another server, read when a GetDataBase is created.
+        private readonly string BaseApiPath = Environment.GetEnvironmentVariable("STORE_API") ?? "https://v4.store.example/api/Client/";
         private readonly HttpService httpService;
 
         private static GetDataBase _instance;
@@ -66,7 +67,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Models
 
         public async Task<GetQRCodeResult.Data> PostQRCodeDataAsync(string phoneNumber, int versionId, int softwareId)
         {
-            string url = "https://v4.store.example/api/Client/CreateOrder";
+            string url = $"{BaseApiPath}CreateOrder";
 
             // These keys are the field names the CreateOrder endpoint receives.
             var data = new Dictionary<object, object>
@@ -101,7 +102,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Models
         }
         public async Task<GetQRCodeResult.Data> PostDiscountOrderAsync(string telephone,string goods)
         {
-            string url = "https://v4.store.example/api/Client/GetDiscountOrder";
+            string url = $"{BaseApiPath}GetDiscountOrder";
             // The goods argument is sent under the name tradeNumber.
             var data = new Dictionary<object, object>
             {
@@ -211,7 +212,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Models
         /// </summary>
         public async Task<SuccessfulResult.CheckOrderData> GetCheckHistoryOrderDataAsync(string telephone)
         {
-            string url = $"https://v4.store.example/api/Client/CheckHistoryOrder?telephone={telephone}";
+            string url = $"{BaseApiPath}CheckHistoryOrder?telephone={telephone}";
             SuccessfulResult.CheckOrderData orderData = null;
 
             var result = await httpService.GetAsync<SuccessfulResult>(url);
