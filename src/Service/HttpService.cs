@@ -44,10 +44,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Service
             public CustomHttpRequestException(HttpStatusCode statusCode, string content)
                 : base($"HTTP {(int)statusCode}: {content}", null, statusCode)
             {
-                Content = content;
             }
-
-            public string Content { get; }
         }
     }
 }
