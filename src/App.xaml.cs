@@ -53,11 +53,11 @@ public partial class App : Application
         DispatcherUnhandledException += App_DispatcherUnhandledException;
         try
         {
-            // Settings must load before the title is read, and logging is set up only afterwards,
-            // so errors raised in Load or GetDeviceId go to an unconfigured logger.
+            // Logging is set up first, so errors raised in Load or GetDeviceId reach the log;
+            // settings must load before the title is read.
+            ConfigureLog4Net();
             LocalDataService.Load();
             DeviceId = GetOrCreateDeviceId();
-            ConfigureLog4Net();
             string exePath = Process.GetCurrentProcess().MainModule!.FileName;
             FileName = Path.GetFileName(exePath);
             // A stored title wins. Otherwise the exe name becomes the title and is saved, which
