@@ -96,7 +96,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Tests
             var order = await Api.PostQRCodeDataAsync(Telephone, 1, 306);
             await Pay(order.tradeNumber);
 
-            var paid = await Api.GetCheckOrderDataDataAsync(Telephone, order.tradeNumber, CancellationToken.None);
+            var paid = await Api.GetCheckOrderDataAsync(Telephone, order.tradeNumber, CancellationToken.None);
 
             Assert.True(paid.purchaseCompleted);
             Assert.Equal("年度版", paid.versionName);
@@ -111,7 +111,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Tests
             using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(4));
 
             await Assert.ThrowsAnyAsync<OperationCanceledException>(
-                () => Api.GetCheckOrderDataDataAsync("13900000000", order.tradeNumber, cancel.Token));
+                () => Api.GetCheckOrderDataAsync("13900000000", order.tradeNumber, cancel.Token));
         }
 
         [Fact]

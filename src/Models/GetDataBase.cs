@@ -139,7 +139,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Models
         /// <param name="tradeNumber">订单的交易编号。</param>
         /// <param name="cancellationToken">用于取消轮询的标记。</param>
         /// <returns>返回订单数据。</returns>
-        public async Task<SuccessfulResult.CheckOrderData> GetCheckOrderDataDataAsync(string telephone, string tradeNumber, CancellationToken cancellationToken)
+        public async Task<SuccessfulResult.CheckOrderData> GetCheckOrderDataAsync(string telephone, string tradeNumber, CancellationToken cancellationToken)
         {
             string url = $"{BaseApiPath}CheckOrder?telephone={telephone}&tradeNumber={tradeNumber}";
 
