@@ -100,14 +100,13 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Models
                 throw new HttpRequestException("向服务器发送请求失败，请检查网络连接或联系支持团队。", ex);
             }
         }
-        public async Task<GetQRCodeResult.Data> PostDiscountOrderAsync(string telephone,string goods)
+        public async Task<GetQRCodeResult.Data> PostDiscountOrderAsync(string telephone,string tradeNumber)
         {
             string url = $"{BaseApiPath}GetDiscountOrder";
-            // The goods argument is sent under the name tradeNumber.
             var data = new Dictionary<object, object>
             {
                 {"telephone", telephone },
-                {"tradeNumber", goods }
+                {"tradeNumber", tradeNumber }
             };
 
             try
