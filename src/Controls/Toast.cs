@@ -43,26 +43,26 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Controls
 
             txtContent = GetTemplateChild("Part_Content") as TextBlock;
 
-            var animatableBool = new DoubleAnimation
+            var fadeIn = new DoubleAnimation
             {
                 From = 0,
                 To = 1,
                 AccelerationRatio = 0.5,
                 Duration = TimeSpan.FromSeconds(0.3)
             };
-            BeginAnimation(OpacityProperty, animatableBool);
+            BeginAnimation(OpacityProperty, fadeIn);
 
             // The extra 300 ms covers the fade-in, so full visibility lasts interval ms. For
             // example, Show(x, 2000) is on screen about 2.6 s in all.
             await Task.Delay(interval + 300);
-            var animatableBool2 = new DoubleAnimation
+            var fadeOut = new DoubleAnimation
             {
                 From = 1,
                 To = 0,
                 AccelerationRatio = 0.5,
                 Duration = TimeSpan.FromSeconds(0.3)
             };
-            BeginAnimation(OpacityProperty, animatableBool2);
+            BeginAnimation(OpacityProperty, fadeOut);
             // Waits until the fade-out is done before removing the toast.
             await Task.Delay(300);
             contentPanel.Children.Remove(this);
@@ -89,25 +89,25 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Controls
             set { SetValue(TitleProperty, value); }
         }
         /// <summary>
-        /// millionSeconds is the time in milliseconds that the toast stays fully visible.
+        /// milliseconds is the time that the toast stays fully visible.
         /// </summary>
-        public static void Show(string content, int millionSeconds)
+        public static void Show(string content, int milliseconds)
         {
-            var growl = new Toast
+            var toast = new Toast
             {
-                interval = millionSeconds,
+                interval = milliseconds,
                 Title = content
             };
-            InitialUI(growl);
+            InitialUI(toast);
         }
 
-        private static void InitialUI(Toast growl)
+        private static void InitialUI(Toast toast)
         {
             // Invoke moves the add onto the UI thread, so Show works from background threads. The
             // caller waits until the toast is added.
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                contentPanel.Children.Add(growl);
+                contentPanel.Children.Add(toast);
             }));
         }
     }
