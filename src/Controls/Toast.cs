@@ -70,7 +70,7 @@ namespace DalnoMex.SoftwareEC.V3.WPF.Controls
 
         public static void SetToastParent(DependencyObject element, bool value)
         {
-            element.SetValue(ToastParentProperty, Convert.ToBoolean(value));
+            element.SetValue(ToastParentProperty, value);
         }
 
         public static bool GetToastParent(DependencyObject element)
