@@ -1,9 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using DalnoMex.SoftwareEC.V3.WPF.Models;
 
 namespace DalnoMex.SoftwareEC.V3.WPF.Models
 {
